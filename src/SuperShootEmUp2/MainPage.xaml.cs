@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
-using System.Windows.Documents;
 using System.Windows.Ink;
 using System.Windows.Input;
 using System.Windows.Media;
@@ -17,7 +16,6 @@ using System.Windows.Browser;
 using System.Xml;
 using System.IO;
 using Liquid;
-using Liquid.Components;
 
 namespace SuperShootEmUp2
 {
@@ -564,7 +562,7 @@ namespace SuperShootEmUp2
         private void GameOverFadeOut_Completed(object sender, EventArgs e)
         {
             _blurOut = false;
-            if (_currentLevelNumber > 0 && _type == GameType.Normal)
+            if (_currentLevelNumber > 0 && _type == GameType.Shooter)
             {
                 DisposeLevel();
                 OnGameStart(0, _type,new List<PowerupType>(),new Dictionary<int,PlayerDefinition>());
@@ -744,7 +742,7 @@ namespace SuperShootEmUp2
         {
             levelSelect.Visibility = Visibility.Collapsed;
             _currentLevelNumber = 1;
-            OnGameStart(0, GameType.Normal,new List<PowerupType>(),new Dictionary<int,PlayerDefinition>());
+            OnGameStart(0, GameType.Shooter,new List<PowerupType>(),new Dictionary<int,PlayerDefinition>());
             GameFadeIn.Begin();
             startGame.Visibility = Visibility.Collapsed;
             moreGames.Visibility = Visibility.Collapsed;

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Windows;
 using SuperShootEmUp.Components;
-using SuperShootEmUp.Pathfinding;
 using Liquid;
 
 namespace SuperShootEmUp.Components

@@ -11,7 +11,7 @@ namespace SuperShootEmUp.Components
     /// </summary>
     public enum GameType
     {
-        Normal,
+        Shooter,
         Battle
     }
 }

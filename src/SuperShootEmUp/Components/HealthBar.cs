@@ -18,6 +18,21 @@ namespace SuperShootEmUp.Components
 		private Rect _rect;
 
 		#endregion
+		#region Initializers
+
+		/// <summary>
+		/// A coloured fill under a 1-pixel frame, 32 pixels wide.
+		/// </summary>
+		public HealthBar()
+		{
+			_health = new Canvas() { Background = new SolidColorBrush(Colors.Green), Height = 4 };
+			_overlay = new Border() { BorderBrush = new SolidColorBrush(Colors.Black), BorderThickness = new Thickness(1), Height = 4 };
+			Children.Add(_health);
+			Children.Add(_overlay);
+			Width = 32;
+		}
+
+		#endregion
 		#region Properties
 
 		public double Value

@@ -2,7 +2,6 @@ using System;
 using System.Windows;
 using System.Windows.Input;
 using System.Collections.Generic;
-using SuperShootEmUp2;
 
 namespace SuperShootEmUp.Components
 {

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 
 using System.Windows;
 using System.Windows.Controls;
-using System.Windows.Documents;
 using System.Windows.Ink;
 using System.Windows.Media.Animation;
 
@@ -471,8 +470,8 @@ namespace SuperShootEmUp.Components
 
 
         /// <summary>
-        /// Picks a random cell around a fixed point, at least 4 cells from home on some axis and
-        /// Empty; tries up to 6 times and leaves result at (-1, -1) on failure.
+        /// Picks a random cell around the target cell (x, y), at least 4 cells from home on some
+        /// axis and Empty; tries up to 6 times and leaves result at (-1, -1) on failure.
         /// </summary>
         public void GetCellNearTarget(int x, int y, int homeX, int homeY, 
             TargetMovePosition target, out int resultX, out int resultY)
@@ -507,10 +506,10 @@ namespace SuperShootEmUp.Components
 
                 }
 
-                // Offsets lie in (-dif, dif], e.g. Close gives 2 + (5 - [0..9]), so -2 to 7; x and
-                // y are not taken from the x, y parameters.
-                targetX = start + (dif - random.Next(dif * 2));
-                targetY = start + (dif - random.Next(dif * 2));
+                // The offsets from the target lie in start + (-dif, dif], e.g. Close gives
+                // 2 + (5 - [0..9]), so -2 to 7 cells from x and from y.
+                targetX = x + start + (dif - random.Next(dif * 2));
+                targetY = y + start + (dif - random.Next(dif * 2));
 
                 int deltaX = targetX - homeX;
                 int deltaY = targetY - homeY;

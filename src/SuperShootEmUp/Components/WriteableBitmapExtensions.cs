@@ -35,8 +35,8 @@ namespace SuperShootEmUp.Components
         }
 
         /// <summary>
-        /// Lowers each colour channel by a fixed 10 per call, floored at 0; fadeAmount is not read.
-        /// Alpha fades only when fadeAlpha is true.
+        /// Lowers each colour channel by fadeAmount per call, floored at 0. Alpha fades only when
+        /// fadeAlpha is true.
         /// </summary>
         public static void Fade(this WriteableBitmap bmp, int fadeAmount, bool fadeAlpha)
         {
@@ -51,10 +51,10 @@ namespace SuperShootEmUp.Components
                 int b = (int)((oldColor & 0x000000ff));
 
                 if (fadeAlpha)
-                    a = Math.Max(0, a - 10);
-                r = Math.Max(0, r - 10);
-                g = Math.Max(0, g - 10);
-                b = Math.Max(0, b - 10);
+                    a = Math.Max(0, a - fadeAmount);
+                r = Math.Max(0, r - fadeAmount);
+                g = Math.Max(0, g - fadeAmount);
+                b = Math.Max(0, b - fadeAmount);
 
                 bmp.Pixels[i] = (a << 24) | (r << 16) | (g << 8) | (b);
             }
@@ -64,7 +64,7 @@ namespace SuperShootEmUp.Components
         /// Copies at the source's own size; the destination rectangle is sourceRect's size placed
         /// at destPosition.
         /// </summary>
-        public static void Blit(WriteableBitmap bmp, Point destPosition, WriteableBitmap source, Rect sourceRect, Color color, BlendMode blendMode)
+        public static void Blit(this WriteableBitmap bmp, Point destPosition, WriteableBitmap source, Rect sourceRect, Color color, BlendMode blendMode)
         {
             var destRect = new Rect(destPosition, new Size(sourceRect.Width, sourceRect.Height));
             Blit(bmp, destRect, source, sourceRect, color, blendMode);
@@ -74,7 +74,7 @@ namespace SuperShootEmUp.Components
         /// Blits the source image into the destination one using the specified source rectangle.
         /// </summary>
         /// <param name="blendMode">The blend mode.</param>
-        public static void Blit(WriteableBitmap bmp, Rect destRect, WriteableBitmap source, Rect sourceRect, BlendMode blendMode)
+        public static void Blit(this WriteableBitmap bmp, Rect destRect, WriteableBitmap source, Rect sourceRect, BlendMode blendMode)
         {
             Blit(bmp, destRect, source, sourceRect, Colors.White, blendMode);
         }
@@ -82,7 +82,7 @@ namespace SuperShootEmUp.Components
         /// <summary>
         /// Blits the source image into the destination one using the specified source rectangle.
         /// </summary>
-        public static void Blit(WriteableBitmap bmp, Rect destRect, WriteableBitmap source, Rect sourceRect)
+        public static void Blit(this WriteableBitmap bmp, Rect destRect, WriteableBitmap source, Rect sourceRect)
         {
             Blit(bmp, destRect, source, sourceRect, Colors.White, BlendMode.AlphaBlend);
         }
@@ -91,7 +91,7 @@ namespace SuperShootEmUp.Components
         /// Blits the source image into the destination one using the specified source rectangle.
         /// </summary>
         /// <param name="blendMode">The blend mode.</param>
-        public static void Blit(WriteableBitmap bmp, Rect destRect, WriteableBitmap source, Rect sourceRect, Color color, BlendMode blendMode)
+        public static void Blit(this WriteableBitmap bmp, Rect destRect, WriteableBitmap source, Rect sourceRect, Color color, BlendMode blendMode)
         {
             // A fully transparent tint would draw nothing, so the call returns early.
             if (color.A == 0) return;
