@@ -15,8 +15,9 @@ namespace SuperShootEmUp.Components
 
         private static Random _random = new Random();
         private static string _username = string.Empty;
-        private static bool? _isMusicEnabled;
-        private static bool? _isSfxEnabled;
+        private static bool _isMusicEnabled;
+        private static bool _isSfxEnabled;
+        private static Application _optionsApplication;
 
         #endregion Fields
 
@@ -73,42 +74,55 @@ namespace SuperShootEmUp.Components
         }
 
         /// <summary>
-        /// Starts from the stored option, read on first use; true when none is stored.
+        /// Starts from the stored option; true when none is stored.
         /// </summary>
         public static bool IsMusicEnabled
         {
             get
             {
-                if (_isMusicEnabled == null)
-                {
-                    _isMusicEnabled = (StorageHandler.Get(StorageHandler.MusicEnabledName) as bool?) ?? true;
-                }
-
-                return _isMusicEnabled.Value;
+                ReadOptions();
+                return _isMusicEnabled;
             }
-            set { _isMusicEnabled = value; }
+            set
+            {
+                ReadOptions();
+                _isMusicEnabled = value;
+            }
         }
 
         /// <summary>
-        /// Starts from the stored option, read on first use; true when none is stored.
+        /// Starts from the stored option; true when none is stored.
         /// </summary>
         public static bool IsSfxEnabled
         {
             get
             {
-                if (_isSfxEnabled == null)
-                {
-                    _isSfxEnabled = (StorageHandler.Get(StorageHandler.SfxEnabledName) as bool?) ?? true;
-                }
-
-                return _isSfxEnabled.Value;
+                ReadOptions();
+                return _isSfxEnabled;
             }
-            set { _isSfxEnabled = value; }
+            set
+            {
+                ReadOptions();
+                _isSfxEnabled = value;
+            }
         }
 
         #endregion Properties
 
         #region Public methods
+
+        /// <summary>
+        /// Reads the stored options once for each application that runs, on first use.
+        /// </summary>
+        private static void ReadOptions()
+        {
+            if (_optionsApplication != Application.Current)
+            {
+                _optionsApplication = Application.Current;
+                _isMusicEnabled = (StorageHandler.Get(StorageHandler.MusicEnabledName) as bool?) ?? true;
+                _isSfxEnabled = (StorageHandler.Get(StorageHandler.SfxEnabledName) as bool?) ?? true;
+            }
+        }
 
         public static void Debug(object value)
         {
