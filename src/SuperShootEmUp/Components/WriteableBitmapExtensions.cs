@@ -226,9 +226,9 @@ namespace SuperShootEmUp.Components
                     {
                         // Premultiplied "over": out = src + dst*(255-sa)/255 for each channel.
                         destColor = ((sa + blend(da, 255 - sa)) << 24) |
-                            (blend(sr, sa) + blend(dr, 255 - sa)) << 16 |
-                            (blend(sg, sa) + blend(dg, 255 - sa)) << 8 |
-                            (blend(sb, sa) + blend(db, (byte)(255 - sa)));
+                            (sr + blend(dr, 255 - sa)) << 16 |
+                            (sg + blend(dg, 255 - sa)) << 8 |
+                            (sb + blend(db, (byte)(255 - sa)));
                     }
                     else if (blendMode == BlendMode.Additive)
                     {
