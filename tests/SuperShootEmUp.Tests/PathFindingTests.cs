@@ -79,7 +79,7 @@ namespace SuperShootEmUp.Tests
                 "#M.",
                 "DB.",
                 "..C");
-            GridElement[] occupied = { GridElement.Object, GridElement.Destructable, GridElement.Bonus };
+            GridElement[] occupied = { GridElement.Object, GridElement.Mine, GridElement.Destructable, GridElement.Bonus };
 
             // (1,1) is inside the map, (0,0) on its edge.
             Assert.Equal(occupied.Append(GridElement.CampSite), map.GetAdjacentCells(1, 1, 1).Select(c => c.Type));

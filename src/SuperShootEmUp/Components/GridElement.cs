@@ -9,7 +9,7 @@ using System.Windows.Media.Animation;
 namespace SuperShootEmUp.Components
 {
     /// <summary>
-    /// Cell content; order matters because GetAdjacentCells treats Object and later values as
+    /// Cell content; order matters because GetAdjacentCells treats Mine and later values as
     /// occupied.
     /// </summary>
     public enum GridElement

@@ -142,8 +142,8 @@ namespace SuperShootEmUp.Components
 
         #region Public methods
         /// <summary>
-        /// Returns neighbour cells whose type is Object or later in GridElement, so Empty and Mine
-        /// are never included.
+        /// Returns neighbour cells whose type is Mine or later in GridElement, so only Empty cells
+        /// are left out.
         /// </summary>
         public List<CellContent> GetAdjacentCells(int x, int y, int radius)
         {
@@ -164,7 +164,7 @@ namespace SuperShootEmUp.Components
                     {
                         if ((posX < 0) || (posX >= _width) || (posY < 0) || (posY >= _height)) continue;
 
-                        if (Grid[posX, posY].Type < GridElement.Object) continue;
+                        if (Grid[posX, posY].Type < GridElement.Mine) continue;
 
                         cells.Add(Grid[posX, posY]);
                     }
@@ -172,47 +172,47 @@ namespace SuperShootEmUp.Components
             }
             else
             {
-                if (Grid[x - 1, y - 1].Type >= GridElement.Object)
+                if (Grid[x - 1, y - 1].Type >= GridElement.Mine)
                 {
                     cells.Add(Grid[x - 1, y - 1]);
                 }
 
-                if (Grid[x, y - 1].Type >= GridElement.Object)
+                if (Grid[x, y - 1].Type >= GridElement.Mine)
                 {
                     cells.Add(Grid[x, y - 1]);
                 }
 
-                if (Grid[x + 1, y - 1].Type >= GridElement.Object)
+                if (Grid[x + 1, y - 1].Type >= GridElement.Mine)
                 {
                     cells.Add(Grid[x + 1, y - 1]);
                 }
 
-                if (Grid[x - 1, y].Type >= GridElement.Object)
+                if (Grid[x - 1, y].Type >= GridElement.Mine)
                 {
                     cells.Add(Grid[x - 1, y]);
                 }
 
-                if (Grid[x, y].Type >= GridElement.Object)
+                if (Grid[x, y].Type >= GridElement.Mine)
                 {
                     cells.Add(Grid[x, y]);
                 }
 
-                if (Grid[x + 1, y].Type >= GridElement.Object)
+                if (Grid[x + 1, y].Type >= GridElement.Mine)
                 {
                     cells.Add(Grid[x + 1, y]);
                 }
 
-                if (Grid[x - 1, y + 1].Type >= GridElement.Object)
+                if (Grid[x - 1, y + 1].Type >= GridElement.Mine)
                 {
                     cells.Add(Grid[x - 1, y + 1]);
                 }
 
-                if (Grid[x, y + 1].Type >= GridElement.Object)
+                if (Grid[x, y + 1].Type >= GridElement.Mine)
                 {
                     cells.Add(Grid[x, y + 1]);
                 }
 
-                if (Grid[x + 1, y + 1].Type >= GridElement.Object)
+                if (Grid[x + 1, y + 1].Type >= GridElement.Mine)
                 {
                     cells.Add(Grid[x + 1, y + 1]);
                 }
