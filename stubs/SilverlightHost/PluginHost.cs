@@ -6,6 +6,7 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Text;
+using System.Threading;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
@@ -45,6 +46,12 @@ namespace SilverlightHost
         #region Properties
 
         public Application Application { get; private set; }
+
+        /// <summary>
+        /// True: frames take their real time (1000 / MaxFrameRate ms), as in the plug-in, so that the
+        /// site's answers and the clock keep pace with them; false: they run at once.
+        /// </summary>
+        public bool RealTime { get; set; }
 
         #endregion
 
@@ -90,6 +97,7 @@ namespace SilverlightHost
             for (int i = 0; i < count; i++)
             {
                 Plugin.RunFrame();
+                if (RealTime) { Thread.Sleep(1000 / Application.Host.Settings.MaxFrameRate); }
             }
         }
 

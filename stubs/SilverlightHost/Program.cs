@@ -28,7 +28,7 @@ namespace SilverlightHost
                 }
             }
 
-            PluginHost host = new PluginHost(site, initParams, storage);
+            PluginHost host = new PluginHost(site, initParams, storage) { RealTime = true };
             string line;
             while ((line = Console.ReadLine()) != null)
             {
