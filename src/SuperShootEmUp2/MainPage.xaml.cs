@@ -204,7 +204,7 @@ namespace SuperShootEmUp2
                     MyTime.Text = minutes.ToString().PadLeft(2, '0') + ":" + seconds.ToString().PadLeft(2, '0') + ":" + count.ToString().PadLeft(2, '0');
                 }
             }
-            else if (Front.Visibility == Visibility.Visible && highscoresTable != null)
+            if (Front.Visibility == Visibility.Visible && highscoresTable != null)
             {
                 highscoresTable.Update();
             }
@@ -537,6 +537,7 @@ namespace SuperShootEmUp2
         {
             startGame.Visibility = Visibility.Visible;
             moreGames.Visibility = Visibility.Visible;
+            GameRoot.Visibility = Visibility.Collapsed;
             DisposeLevel();
         }
 
@@ -691,6 +692,7 @@ namespace SuperShootEmUp2
             gameoverButton.IsEnabled = false;
             this.Focus();
             ElementFrontMusic.Volume=_defaultVolume;
+            _frontMusicState = MusicState.Playing;
             Common.PlayMusic(ElementFrontMusic);
             quitButton.Visibility = Visibility.Collapsed;
         }
@@ -1092,6 +1094,7 @@ namespace SuperShootEmUp2
             _gameMusicState = MusicState.FadingOut;
             _fadeoutTimer = 100;
             ElementFrontMusic.Volume = _defaultVolume;
+            _frontMusicState = MusicState.Playing;
             Common.PlayMusic(ElementFrontMusic);
             quitButton.Visibility = Visibility.Collapsed;
             Front.Visibility = Visibility.Visible;
