@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using System.Windows;
 using System.Windows.Controls;
 using SilverlightHost;
@@ -31,11 +30,6 @@ namespace SuperShootEmUp.Tests
         {
             Common.Username = string.Empty;
             Common.ShowFPS = false;
-            // Options are read from storage on first use, as in a new page.
-            foreach (string field in new[] { "_isMusicEnabled", "_isSfxEnabled" })
-            {
-                typeof(Common).GetField(field, BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
-            }
             return new PluginHost(site, initParams.ToDictionary(p => p.Split('=')[0], p => p.Split('=')[1]), storage);
         }
 
