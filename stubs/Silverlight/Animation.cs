@@ -14,7 +14,6 @@ namespace System.Windows.Media.Animation
     {
         public TimeSpan? BeginTime { get; set; } = TimeSpan.Zero;
         public Duration Duration { get; set; } = Duration.Automatic;
-        public bool AutoReverse { get; set; }
 
         public event EventHandler Completed;
 
@@ -38,7 +37,6 @@ namespace System.Windows.Media.Animation
 
         public double? From { get; set; }
         public double? To { get; set; }
-        public double? By { get; set; }
 
         /// <summary>
         /// Takes its starting value: From, else the target's value when the storyboard begins.
@@ -57,7 +55,7 @@ namespace System.Windows.Media.Animation
             if (local < 0) { return; }
             double duration = NaturalMilliseconds;
             double progress = duration <= 0 ? 1 : Math.Min(1, local / duration);
-            double to = To ?? (_from + By.GetValueOrDefault());
+            double to = To ?? _from;
             PropertyTarget.Set(owner.ResolveTarget(this), Storyboard.GetTargetProperty(this).Path, _from + (to - _from) * progress);
         }
     }
@@ -115,8 +113,6 @@ namespace System.Windows.Media.Animation
         }
 
         public void Stop() { IsRunning = false; }
-        public void Pause() { IsRunning = false; }
-        public void Resume() { IsRunning = true; Plugin.Started(this); }
 
         internal DependencyObject ResolveTarget(Timeline child)
         {

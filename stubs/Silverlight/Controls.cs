@@ -80,7 +80,6 @@ namespace System.Windows.Controls
         public static void SetLeft(UIElement element, double length) { element.SetAttached("Canvas.Left", length); }
         public static double GetTop(UIElement element) { return (double)element.GetAttached("Canvas.Top", 0.0); }
         public static void SetTop(UIElement element, double length) { element.SetAttached("Canvas.Top", length); }
-        public static int GetZIndex(UIElement element) { return (int)element.GetAttached("Canvas.ZIndex", 0); }
         public static void SetZIndex(UIElement element, int value) { element.SetAttached("Canvas.ZIndex", value); }
     }
 
@@ -111,15 +110,11 @@ namespace System.Windows.Controls
 
         public List<RowDefinition> RowDefinitions { get; private set; }
         public List<ColumnDefinition> ColumnDefinitions { get; private set; }
-        public bool ShowGridLines { get; set; }
 
         public static int GetRow(FrameworkElement element) { return (int)element.GetAttached("Grid.Row", 0); }
         public static void SetRow(FrameworkElement element, int value) { element.SetAttached("Grid.Row", value); }
         public static int GetColumn(FrameworkElement element) { return (int)element.GetAttached("Grid.Column", 0); }
         public static void SetColumn(FrameworkElement element, int value) { element.SetAttached("Grid.Column", value); }
-        public static int GetRowSpan(FrameworkElement element) { return (int)element.GetAttached("Grid.RowSpan", 1); }
-        public static void SetRowSpan(FrameworkElement element, int value) { element.SetAttached("Grid.RowSpan", value); }
-        public static int GetColumnSpan(FrameworkElement element) { return (int)element.GetAttached("Grid.ColumnSpan", 1); }
         public static void SetColumnSpan(FrameworkElement element, int value) { element.SetAttached("Grid.ColumnSpan", value); }
     }
 
@@ -137,7 +132,6 @@ namespace System.Windows.Controls
         public Brush Background { get; set; }
         public Brush BorderBrush { get; set; }
         public Thickness BorderThickness { get; set; }
-        public CornerRadius CornerRadius { get; set; }
         public Thickness Padding { get; set; }
 
         internal override IEnumerable<UIElement> VisualChildren { get { if (_child != null) { yield return _child; } } }
@@ -173,9 +167,6 @@ namespace System.Windows.Controls
         public FontFamily FontFamily { get; set; }
         public FontWeight FontWeight { get; set; }
         public bool IsEnabled { get; set; } = true;
-        public bool IsTabStop { get; set; } = true;
-        public HorizontalAlignment HorizontalContentAlignment { get; set; }
-        public VerticalAlignment VerticalContentAlignment { get; set; }
 
         public bool Focus() { return true; }
     }
@@ -216,22 +207,17 @@ namespace System.Windows.Controls
         /// </summary>
         internal virtual void OnClick()
         {
-            if (IsEnabled && Click != null) { Click(this, new RoutedEventArgs { OriginalSource = this }); }
+            if (IsEnabled && Click != null) { Click(this, new RoutedEventArgs()); }
         }
     }
 
     public class Button : ButtonBase { }
 
-    public class HyperlinkButton : ButtonBase
-    {
-        public Uri NavigateUri { get; set; }
-        public string TargetName { get; set; }
-    }
+    public class HyperlinkButton : ButtonBase { }
 
     public class ToggleButton : ButtonBase
     {
         public bool? IsChecked { get; set; } = false;
-        public bool IsThreeState { get; set; }
 
         internal override void OnClick()
         {
@@ -243,11 +229,6 @@ namespace System.Windows.Controls
 
     public class CheckBox : ToggleButton { }
 
-    public class RadioButton : ToggleButton
-    {
-        public string GroupName { get; set; }
-    }
-
     public class TextBlock : FrameworkElement
     {
         public TextBlock() { Text = string.Empty; }
@@ -257,26 +238,14 @@ namespace System.Windows.Controls
         public FontFamily FontFamily { get; set; }
         public FontWeight FontWeight { get; set; }
         public TextAlignment TextAlignment { get; set; } = TextAlignment.Left;
-        public TextWrapping TextWrapping { get; set; }
     }
 
     public class TextBox : Control
     {
         public TextBox() { Text = string.Empty; }
         public string Text { get; set; }
-        public int MaxLength { get; set; }
         public TextAlignment TextAlignment { get; set; }
-        public event TextChangedEventHandler TextChanged;
-
-        internal void Type(string text)
-        {
-            Text = text;
-            if (TextChanged != null) { TextChanged(this, new TextChangedEventArgs()); }
-        }
     }
-
-    public class TextChangedEventArgs : RoutedEventArgs { }
-    public delegate void TextChangedEventHandler(object sender, TextChangedEventArgs e);
 
     [ContentProperty("Items")]
     public class ItemsControl : Control
@@ -303,9 +272,6 @@ namespace System.Windows.Controls
         }
     }
 
-    public class SelectionChangedEventArgs : RoutedEventArgs { }
-    public delegate void SelectionChangedEventHandler(object sender, SelectionChangedEventArgs e);
-
     public class ComboBox : ItemsControl
     {
         private int _selectedIndex = -1;
@@ -313,11 +279,7 @@ namespace System.Windows.Controls
         public int SelectedIndex
         {
             get { return _selectedIndex; }
-            set
-            {
-                _selectedIndex = value;
-                if (SelectionChanged != null) { SelectionChanged(this, new SelectionChangedEventArgs()); }
-            }
+            set { _selectedIndex = value; }
         }
 
         public object SelectedItem
@@ -326,13 +288,10 @@ namespace System.Windows.Controls
             set { SelectedIndex = Items.IndexOf(value); }
         }
 
-        public event SelectionChangedEventHandler SelectionChanged;
-
         internal override IEnumerable<UIElement> VisualChildren { get { yield break; } }
     }
 
-    public class ListBoxItem : ContentControl { }
-    public class ComboBoxItem : ListBoxItem { }
+    public class ComboBoxItem : ContentControl { }
 
     public class Image : FrameworkElement
     {
@@ -378,7 +337,6 @@ namespace System.Windows.Controls
 
         public bool AutoPlay { get; set; }
         public double Volume { get; set; }
-        public bool IsMuted { get; set; }
         public TimeSpan Position { get; set; }
         public MediaElementState CurrentState { get; private set; }
 

@@ -30,16 +30,12 @@ namespace System.Windows.Input
     {
         public KeyEventArgs(Key key) { Key = key; }
         public Key Key { get; private set; }
-        public int PlatformKeyCode { get; set; }
         public bool Handled { get; set; }
     }
 
     public delegate void KeyEventHandler(object sender, KeyEventArgs e);
 
-    public class MouseEventArgs : RoutedEventArgs
-    {
-        public Point GetPosition(UIElement relativeTo) { return new Point(); }
-    }
+    public class MouseEventArgs : RoutedEventArgs { }
 
     public class MouseButtonEventArgs : MouseEventArgs
     {

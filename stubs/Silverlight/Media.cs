@@ -36,10 +36,6 @@ namespace System.Windows.Media
         public static Color Yellow { get { return Color.FromArgb(255, 255, 255, 0); } }
         public static Color Cyan { get { return Color.FromArgb(255, 0, 255, 255); } }
         public static Color Magenta { get { return Color.FromArgb(255, 255, 0, 255); } }
-        public static Color Orange { get { return Color.FromArgb(255, 255, 165, 0); } }
-        public static Color Gray { get { return Color.FromArgb(255, 128, 128, 128); } }
-        public static Color DarkGray { get { return Color.FromArgb(255, 169, 169, 169); } }
-        public static Color LightGray { get { return Color.FromArgb(255, 211, 211, 211); } }
         public static Color Transparent { get { return Color.FromArgb(0, 255, 255, 255); } }
     }
 
@@ -85,12 +81,6 @@ namespace System.Windows.Media
         public double ScaleY { get; set; } = 1;
         public double CenterX { get; set; }
         public double CenterY { get; set; }
-    }
-
-    public class TranslateTransform : Transform
-    {
-        public double X { get; set; }
-        public double Y { get; set; }
     }
 
     [ContentProperty("Children")]
@@ -172,7 +162,6 @@ namespace System.Windows.Media.Imaging
 
         public int[] Pixels { get; private set; }
 
-        public void Invalidate() { }
     }
 }
 
@@ -187,7 +176,6 @@ namespace System.Windows.Media.Effects
 
     public class DropShadowEffect : Effect
     {
-        public double BlurRadius { get; set; } = 5;
         public Color Color { get; set; } = Colors.Black;
         public double Direction { get; set; } = 315;
         public double Opacity { get; set; } = 1;
@@ -224,8 +212,6 @@ namespace System.Windows.Shapes
     {
         public Brush Fill { get; set; }
         public Brush Stroke { get; set; }
-        public double StrokeThickness { get; set; } = 1;
-        public Stretch Stretch { get; set; }
     }
 
     public class Rectangle : Shape
@@ -233,8 +219,6 @@ namespace System.Windows.Shapes
         public double RadiusX { get; set; }
         public double RadiusY { get; set; }
     }
-
-    public class Ellipse : Shape { }
 
     public class Polygon : Shape
     {
@@ -262,7 +246,6 @@ namespace System.Windows.Ink
     public class DrawingAttributes
     {
         public Color Color { get; set; } = Colors.Black;
-        public Color OutlineColor { get; set; } = Colors.Transparent;
         public double Width { get; set; } = 3;
         public double Height { get; set; } = 3;
     }

@@ -26,11 +26,6 @@ namespace Silverlight.StandIn
         #region Properties
 
         /// <summary>
-        /// The time the frame clock has run since the application started, in milliseconds.
-        /// </summary>
-        public static double Milliseconds { get; private set; }
-
-        /// <summary>
         /// Every exception that reached Application.UnhandledException.
         /// </summary>
         public static List<Exception> Errors { get; } = new List<Exception>();
@@ -50,7 +45,6 @@ namespace Silverlight.StandIn
             Errors.Clear();
             Deployment.Current.Dispatcher.TakeQueued();
             Keyboard.Modifiers = ModifierKeys.None;
-            Milliseconds = 0;
             IsolatedStorageSettings.Folder = storageFolder;
             Application.PendingSource = source;
             Application application = (Application)Activator.CreateInstance(applicationType);
@@ -70,7 +64,6 @@ namespace Silverlight.StandIn
                 Guard(work);
             }
             double step = 1000.0 / Application.Current.Host.Settings.MaxFrameRate;
-            Milliseconds += step;
             _advancing = true;
             try
             {
@@ -156,7 +149,7 @@ namespace Silverlight.StandIn
                 }
                 else
                 {
-                    MouseButtonEventArgs args = new MouseButtonEventArgs { OriginalSource = element };
+                    MouseButtonEventArgs args = new MouseButtonEventArgs();
                     for (UIElement target = element; target != null && !args.Handled; target = target.VisualParent)
                     {
                         target.RaiseMouseLeftButtonDown(args);
@@ -164,11 +157,6 @@ namespace Silverlight.StandIn
                 }
                 element.RaiseMouseLeave(new MouseEventArgs());
             });
-        }
-
-        public static void Type(TextBox box, string text)
-        {
-            Guard(() => box.Type(text));
         }
 
         private static ModifierKeys Modifier(Key key)

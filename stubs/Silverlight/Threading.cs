@@ -25,8 +25,6 @@ namespace System.Windows.Threading
             return BeginInvoke(() => d.DynamicInvoke(args));
         }
 
-        public bool CheckAccess() { return true; }
-
         /// <summary>
         /// Takes the work queued so far; work that it queues waits for the next frame.
         /// </summary>

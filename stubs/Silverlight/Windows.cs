@@ -77,20 +77,10 @@ namespace System.Windows
         public double Bottom { get; set; }
     }
 
-    public struct CornerRadius
-    {
-        public CornerRadius(double uniform) { TopLeft = TopRight = BottomRight = BottomLeft = uniform; }
-        public double TopLeft { get; set; }
-        public double TopRight { get; set; }
-        public double BottomRight { get; set; }
-        public double BottomLeft { get; set; }
-    }
-
     public enum Visibility { Visible, Collapsed }
     public enum HorizontalAlignment { Left, Center, Right, Stretch }
     public enum VerticalAlignment { Top, Center, Bottom, Stretch }
     public enum TextAlignment { Center, Left, Right, Justify }
-    public enum TextWrapping { NoWrap, Wrap }
     public enum GridUnitType { Auto, Pixel, Star }
 
     public struct FontWeight
@@ -130,10 +120,7 @@ namespace System.Windows
         public string Path { get; private set; }
     }
 
-    public class RoutedEventArgs : EventArgs
-    {
-        public object OriginalSource { get; set; }
-    }
+    public class RoutedEventArgs : EventArgs { }
 
     public delegate void RoutedEventHandler(object sender, RoutedEventArgs e);
 
@@ -176,11 +163,8 @@ namespace System.Windows
         public Visibility Visibility { get; set; }
         public Geometry Clip { get; set; }
         public Transform RenderTransform { get; set; }
-        public Point RenderTransformOrigin { get; set; }
         public Effect Effect { get; set; }
         public bool UseLayoutRounding { get; set; }
-        public bool IsHitTestVisible { get; set; } = true;
-        public Size DesiredSize { get; set; }
 
         /// <summary>
         /// The element that holds this one (a panel, content control or border).
@@ -190,12 +174,10 @@ namespace System.Windows
         public event KeyEventHandler KeyDown;
         public event KeyEventHandler KeyUp;
         public event MouseButtonEventHandler MouseLeftButtonDown;
-        public event MouseButtonEventHandler MouseLeftButtonUp;
         public event MouseEventHandler MouseEnter;
         public event MouseEventHandler MouseLeave;
 
         public void UpdateLayout() { }
-        public void Measure(Size availableSize) { }
 
         /// <summary>
         /// The elements this one shows, for the host's input and listing.
@@ -210,7 +192,6 @@ namespace System.Windows
         internal void RaiseMouseLeftButtonDown(MouseButtonEventArgs e)
         {
             if (MouseLeftButtonDown != null) { MouseLeftButtonDown(this, e); }
-            if (MouseLeftButtonUp != null) { MouseLeftButtonUp(this, e); }
         }
     }
 
@@ -228,11 +209,8 @@ namespace System.Windows
 
         public double Width { get; set; }
         public double Height { get; set; }
-        public double ActualWidth { get { return double.IsNaN(Width) ? 0 : Width; } }
-        public double ActualHeight { get { return double.IsNaN(Height) ? 0 : Height; } }
         public string Name { get; set; }
         public object Tag { get; set; }
-        public object DataContext { get; set; }
         public Thickness Margin { get; set; }
         public HorizontalAlignment HorizontalAlignment { get; set; } = HorizontalAlignment.Stretch;
         public VerticalAlignment VerticalAlignment { get; set; } = VerticalAlignment.Stretch;
@@ -269,8 +247,6 @@ namespace System.Windows
         /// </summary>
         internal FrameworkElement NameScopeOwner { get; set; }
 
-        public event RoutedEventHandler Loaded;
-
         public object FindName(string name)
         {
             for (UIElement element = this; element != null; element = element.VisualParent)
@@ -285,7 +261,6 @@ namespace System.Windows
             return null;
         }
 
-        internal void RaiseLoaded() { if (Loaded != null) { Loaded(this, new RoutedEventArgs()); } }
     }
 
     public class ResourceDictionary : IEnumerable
@@ -338,8 +313,6 @@ namespace System.Windows
         public IDictionary<string, string> InitParams { get; private set; }
     }
 
-    public delegate void StartupEventHandler(object sender, StartupEventArgs e);
-
     public class ApplicationUnhandledExceptionEventArgs : EventArgs
     {
         public ApplicationUnhandledExceptionEventArgs(Exception exception) { ExceptionObject = exception; }
@@ -366,7 +339,7 @@ namespace System.Windows
         public SilverlightHost Host { get; private set; }
         public UIElement RootVisual { get; set; }
 
-        public event StartupEventHandler Startup;
+        public event EventHandler<StartupEventArgs> Startup;
         public event EventHandler Exit;
         public event EventHandler<ApplicationUnhandledExceptionEventArgs> UnhandledException;
 
@@ -401,7 +374,7 @@ namespace System.Windows
         public static StreamResourceInfo GetResourceStream(Uri uriResource)
         {
             Stream stream = OpenResource(uriResource);
-            return stream == null ? null : new StreamResourceInfo(stream, null);
+            return stream == null ? null : new StreamResourceInfo(stream);
         }
 
         /// <summary>
@@ -433,7 +406,6 @@ namespace System.Windows.Interop
     public class Settings
     {
         public int MaxFrameRate { get; set; } = 60;
-        public bool EnableFrameRateCounter { get; set; }
     }
 
     public class SilverlightHost
@@ -453,9 +425,8 @@ namespace System.Windows.Resources
 {
     public class StreamResourceInfo
     {
-        public StreamResourceInfo(Stream stream, string contentType) { Stream = stream; ContentType = contentType; }
+        public StreamResourceInfo(Stream stream) { Stream = stream; }
         public Stream Stream { get; private set; }
-        public string ContentType { get; private set; }
     }
 }
 

@@ -248,10 +248,9 @@ namespace System.Windows
             if (type == typeof(int)) { return int.Parse(text, invariant); }
             if (type == typeof(bool)) { return bool.Parse(text); }
             if (type.IsEnum) { return Enum.Parse(type, text, true); }
-            if (type == typeof(Thickness) || type == typeof(CornerRadius))
+            if (type == typeof(Thickness))
             {
                 double[] n = Numbers(text);
-                if (type == typeof(CornerRadius)) { return new CornerRadius(n[0]); }
                 return n.Length == 1 ? new Thickness(n[0]) : n.Length == 2 ? new Thickness(n[0], n[1], n[0], n[1]) : new Thickness(n[0], n[1], n[2], n[3]);
             }
             if (type == typeof(Color)) { return ParseColor(text); }

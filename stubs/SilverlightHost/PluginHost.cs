@@ -83,7 +83,7 @@ namespace SilverlightHost
                     ((ComboBox)Find(words[1])).SelectedIndex = int.Parse(words[2]);
                     return string.Empty;
                 case "type":
-                    Plugin.Type((TextBox)Find(words[1]), words.Length > 2 ? words[2] : string.Empty);
+                    ((TextBox)Find(words[1])).Text = words.Length > 2 ? words[2] : string.Empty;
                     return string.Empty;
                 case "show":
                     return Show(argument.Length > 0 ? Find(argument) : Application.RootVisual);
