@@ -836,6 +836,7 @@ namespace SuperShootEmUp.Components
             player.CollisionPoints[4] = new Point(15, 0);
             player.CollisionPoints[5] = new Point(15, 32);
             player.MoveStart += new GameVisualEventHandler(player_MoveStart);
+            player.MoveEnd += new GameVisualEventHandler(player_MoveEnd);
             player.CanCharacterMove += new GameVisualEventHandler(player_CanCharacterMove);
             player.WeaponFire += new GameVisualEventHandler(player_WeaponFire);
             player.SelectTarget += new GameVisualEventHandler(player_SelectTarget);
@@ -915,6 +916,7 @@ namespace SuperShootEmUp.Components
             player.Team = def.Team;
             player.Definition = def;
             player.MoveStart += new GameVisualEventHandler(player_MoveStart);
+            player.MoveEnd += new GameVisualEventHandler(player_MoveEnd);
             player.CanCharacterMove += new GameVisualEventHandler(humanPlayer_CanCharacterMove);
             player.WeaponFire += new GameVisualEventHandler(player_WeaponFire);
             player.CharacterDied += new GameVisualEventHandler(player_CharacterDied);
@@ -1235,6 +1237,7 @@ namespace SuperShootEmUp.Components
             // Level and reused.
             if (_localPlayer != null)
             {
+                _localPlayer.MoveEnd -= new GameVisualEventHandler(player_MoveEnd);
                 _localPlayer.CanCharacterMove -= new GameVisualEventHandler(humanPlayer_CanCharacterMove);
                 _localPlayer.WeaponFire -= new GameVisualEventHandler(player_WeaponFire);
                 _localPlayer.CharacterDied -= new GameVisualEventHandler(player_CharacterDied);
