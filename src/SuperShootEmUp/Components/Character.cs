@@ -128,6 +128,7 @@ namespace SuperShootEmUp.Components
 			IsRemote = false;
 			IsEnemy = true;
 			ImmuneCounter = 0;
+			MouseLeftButtonDown += new MouseButtonEventHandler(OnMouseLeftButtonDown);
 
 			// UI
 			_health = new HealthBar();
