@@ -459,9 +459,10 @@ namespace SuperShootEmUp.Components
                         // Raised without a null check, so a handler must be attached before the
                         // player moves.
                         CheckCellIsEmpty(this, e);
-                        // Cancels the stop on most rolls when a mine is in the way, so a lower
-                        // ChanceWalkIntoMine means the player walks into mines more often.
-                        if (e.MineInWay == true && Common.Random.Next(ChanceWalkIntoMine) != 0)
+                        // Cancels the stop on a 1 in ChanceWalkIntoMine roll when a mine is in
+                        // the way, so a lower ChanceWalkIntoMine means the player walks into mines
+                        // more often.
+                        if (e.MineInWay == true && Common.Random.Next(ChanceWalkIntoMine) == 0)
                         {
                             e.Cancel = false;
                         }
