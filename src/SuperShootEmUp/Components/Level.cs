@@ -2291,10 +2291,12 @@ namespace SuperShootEmUp.Components
             {
                 if (cell.Type == GridElement.Mine)
                 {
-                    // Adjacent mines are only flagged here. They explode on the next update, so a
-                    // chain spreads one ring per tick.
+                    // Adjacent mines are only flagged here, and marked as updated in this tick so
+                    // that one still ahead in Update's loop waits too. They explode on the next
+                    // update, so a chain spreads one ring per tick.
                     mine = (Bullet)cell.Content;
                     mine.DestroyNextUpdate = true;
+                    mine.LastUpdateFrame = Common.Ticks;
                 }
             }
         }
