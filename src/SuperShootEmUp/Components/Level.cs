@@ -836,6 +836,7 @@ namespace SuperShootEmUp.Components
             player.CollisionPoints[4] = new Point(15, 0);
             player.CollisionPoints[5] = new Point(15, 32);
             player.MoveStart += new GameVisualEventHandler(player_MoveStart);
+            player.MoveEnd += new GameVisualEventHandler(player_MoveEnd);
             player.CanCharacterMove += new GameVisualEventHandler(player_CanCharacterMove);
             player.WeaponFire += new GameVisualEventHandler(player_WeaponFire);
             player.SelectTarget += new GameVisualEventHandler(player_SelectTarget);
@@ -915,6 +916,7 @@ namespace SuperShootEmUp.Components
             player.Team = def.Team;
             player.Definition = def;
             player.MoveStart += new GameVisualEventHandler(player_MoveStart);
+            player.MoveEnd += new GameVisualEventHandler(player_MoveEnd);
             player.CanCharacterMove += new GameVisualEventHandler(humanPlayer_CanCharacterMove);
             player.WeaponFire += new GameVisualEventHandler(player_WeaponFire);
             player.CharacterDied += new GameVisualEventHandler(player_CharacterDied);
@@ -1235,6 +1237,7 @@ namespace SuperShootEmUp.Components
             // Level and reused.
             if (_localPlayer != null)
             {
+                _localPlayer.MoveEnd -= new GameVisualEventHandler(player_MoveEnd);
                 _localPlayer.CanCharacterMove -= new GameVisualEventHandler(humanPlayer_CanCharacterMove);
                 _localPlayer.WeaponFire -= new GameVisualEventHandler(player_WeaponFire);
                 _localPlayer.CharacterDied -= new GameVisualEventHandler(player_CharacterDied);
@@ -2280,17 +2283,20 @@ namespace SuperShootEmUp.Components
 
         private void DetonateAdjacentMines(int x, int y)
         {
-            List<CellContent> adjacent = _pathFindingMap.GetAdjacentCells(x, y, 1);
+            // GetAdjacentCells leaves mine cells out, so the 3 by 3 block is read cell by cell.
+            IEnumerable<CellContent> adjacent = from cellY in Enumerable.Range(y - 1, 3) from cellX in Enumerable.Range(x - 1, 3) select _pathFindingMap.Get(cellX, cellY);
             Bullet mine;
 
             foreach (CellContent cell in adjacent)
             {
                 if (cell.Type == GridElement.Mine)
                 {
-                    // Adjacent mines are only flagged here. They explode on the next update, so a
-                    // chain spreads one ring per tick.
+                    // Adjacent mines are only flagged here, and marked as updated in this tick so
+                    // that one still ahead in Update's loop waits too. They explode on the next
+                    // update, so a chain spreads one ring per tick.
                     mine = (Bullet)cell.Content;
                     mine.DestroyNextUpdate = true;
+                    mine.LastUpdateFrame = Common.Ticks;
                 }
             }
         }
