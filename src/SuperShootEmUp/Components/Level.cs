@@ -2283,8 +2283,7 @@ namespace SuperShootEmUp.Components
 
         private void DetonateAdjacentMines(int x, int y)
         {
-            // GetAdjacentCells leaves mine cells out, so the 3 by 3 block is read cell by cell.
-            IEnumerable<CellContent> adjacent = from cellY in Enumerable.Range(y - 1, 3) from cellX in Enumerable.Range(x - 1, 3) select _pathFindingMap.Get(cellX, cellY);
+            List<CellContent> adjacent = _pathFindingMap.GetAdjacentCells(x, y, 1);
             Bullet mine;
 
             foreach (CellContent cell in adjacent)
