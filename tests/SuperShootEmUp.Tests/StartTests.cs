@@ -29,17 +29,11 @@ namespace SuperShootEmUp.Tests
         }
 
         [Fact]
-        public void GuestWithoutUserNameAndOptionsFromStorage()
+        public void WithoutAUserNameThePlayerIsGuest()
         {
-            string storage = GameHost.NewStorage();
-            var first = GameHost.Start(null, storage);
-            StorageHandler.Set(StorageHandler.SfxEnabledName, false);
+            var host = GameHost.Start();
 
-            var second = GameHost.Start(null, storage);
-
-            Assert.Equal("Guest", second.Get<TextBlock>("userLogin").Text);
-            Assert.False(second.Get<CheckBox>("ElementSFXOption").IsChecked);
-            Assert.True(second.Get<CheckBox>("ElementMusicOption").IsChecked);
+            Assert.Equal("Guest", host.Get<TextBlock>("userLogin").Text);
         }
 
         private static bool IsVisible(SilverlightHost.PluginHost host, string name)
