@@ -126,8 +126,9 @@ namespace SilverlightHost
         /// </summary>
         private UIElement FindTarget(string name)
         {
-            UIElement button = All(Application.RootVisual).FirstOrDefault(e => e is ButtonBase && IsVisible(e) && Text(e) == name);
-            if (All(Application.RootVisual).Any(e => e is FrameworkElement && ((FrameworkElement)e).Name == name) || button == null)
+            List<UIElement> all = All(Application.RootVisual).ToList();
+            UIElement button = all.FirstOrDefault(e => e is ButtonBase && IsVisible(e) && Text(e) == name);
+            if (all.Any(e => e is FrameworkElement && ((FrameworkElement)e).Name == name) || button == null)
             {
                 return Find(name);
             }

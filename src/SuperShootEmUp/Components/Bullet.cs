@@ -21,21 +21,6 @@ namespace SuperShootEmUp.Components
 		public Player Owner { get; set; }
 		public double Strength { get; set; }
 		public bool DestroyNextUpdate { get; set; }
-		
-		/// <summary>
-		/// Cell coordinate on a 32-pixel grid, rounded to the nearest cell, so x = 48 gives cell 2.
-		/// </summary>
-		public int GridX
-		{
-			get { return (int)Math.Round(x / 32.0); }
-			set { x = value * 32; }
-		}
-		
-		public int GridY
-		{
-			get { return (int)Math.Round(y / 32.0); }
-			set { y = value * 32; }
-		}
 
 		public List<Collidable> ItemsInPath { get; set; }
 

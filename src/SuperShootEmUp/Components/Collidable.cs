@@ -1,3 +1,4 @@
+using System;
 using System.Windows;
 
 namespace SuperShootEmUp.Components
@@ -21,6 +22,21 @@ namespace SuperShootEmUp.Components
 
         public Point[] CollisionPoints { get; set; }
         public Point[] TransformedPoints { get; set; }
+
+        /// <summary>
+        /// Cell coordinate on a 32-pixel grid, rounded to the nearest cell, so x = 48 gives cell 2.
+        /// </summary>
+        public int GridX
+        {
+            get { return (int)Math.Round(x / 32.0); }
+            set { x = value * 32; }
+        }
+
+        public int GridY
+        {
+            get { return (int)Math.Round(y / 32.0); }
+            set { y = value * 32; }
+        }
 
         #endregion Properties
 

@@ -31,21 +31,6 @@ namespace SuperShootEmUp.Components
         /// </summary>
         public int GCost { get; set; }
 
-        /// <summary>
-        /// Cell coordinate on a 32-pixel grid, rounded to the nearest cell, so x = 48 gives cell 2.
-        /// </summary>
-        public int GridX
-        {
-            get { return (int)Math.Round(x / 32.0); }
-            set { x = value * 32; }
-        }
-
-        public int GridY
-        {
-            get { return (int)Math.Round(y / 32.0); }
-            set { y = value * 32; }
-        }
-
         #endregion Properties
 
         #region Constructors
