@@ -18,6 +18,9 @@ namespace SuperShootEmUp.Tests
             Assert.Equal("Alex", host.Get<TextBlock>("userLogin").Text);
             Assert.True(host.Get<CheckBox>("ElementMusicOption").IsChecked);
 
+            host.Run("frames 1");
+            Assert.False(IsVisible(host, "startGame"));
+
             int ticks = Common.Ticks;
             host.Run("frames 120");
             Assert.True(Common.Ticks - ticks >= 100);
