@@ -139,15 +139,29 @@ namespace SuperShootEmUp.Tests
             Ticks(tank, 5);
             Assert.Equal(0.5, bar.Value, 9);
 
-            // Exactly 0 does not kill; below 0 does.
-            tank.WeaponHit(bullet);
-            Assert.False(tank.IsDead);
+            // The hit that brings HP to exactly 0 kills.
             tank.WeaponHit(bullet);
             Assert.True(tank.IsDead);
             Assert.Equal(0, tank.HP);
             Assert.Equal(new object[] { bullet }, deaths);
             Assert.Equal(Visibility.Collapsed, tank.Visibility);
             Assert.False(tank.Fire(false));
+        }
+
+        [Fact]
+        public void ACpuTankWithNoPathToItsEnemyStaysAndTracksIt()
+        {
+            CpuPlayer cpu = Tank(new CpuPlayer("../images/tank", 1, 1));
+            Player enemy = Tank(new Player("../images/tank", 1, 1));
+            enemy.x = 320;
+            cpu.SetEnemy(enemy);
+
+            cpu.SetPath(null, false);
+            Ticks(cpu, 30);
+
+            Assert.Equal(CpuState.Tracking, cpu.State);
+            Assert.Equal(new Point(0, 0), new Point(cpu.x, cpu.y));
+            Assert.InRange(Common.CalculateDifferenceBetweenAngles(cpu.Rotation, Common.CalculateAngle(new Point(0, 0), new Point(320, 0))), -2, 2);
         }
 
         /// <summary>

@@ -114,9 +114,8 @@ namespace SuperShootEmUp.Components
 		{
 			double scale = 1.0;
 
-			// Uses the owner's current weapon, not the bullet's own Type; Owner must be set or
-			// this call throws.
-			switch (this.Owner.WeaponType)
+			// Follows the bullet's own weapon type, whatever its owner holds now.
+			switch (this.Type)
 			{
 				case WeaponType.MachineGun: scale = 0.3; break;
 				case WeaponType.Laser3: scale = 0.3; break;

@@ -394,10 +394,10 @@ namespace SuperShootEmUp.Components
 			if (hit is Bullet)
 			{
 				// Damage is Strength * 0.2, so the default bullet strength of 0.5 takes 0.1 HP.
-				// Death needs HP to go below zero; landing on exactly 0 does not kill.
+				// A hit that brings HP to 0 or below kills.
 				this.HP -= ((Bullet)hit).Strength * 0.2;
 
-				if (this.HP < 0)
+				if (this.HP <= 0)
 				{
 					this.HP = 0;
 					Died(hit as Bullet);
@@ -484,9 +484,6 @@ namespace SuperShootEmUp.Components
 
 			Point newPosition = GetNextPosition(direction, Rotation, false);
 			SetNewPosition(newPosition);
-			// CharacterMoved is raised here and also inside SetNewPosition, so handlers see it
-			// twice per move.
-			if (CharacterMoved != null) { CharacterMoved(this, new GameVisualEventArgs()); }
 		}
 
 		// Setting position and positional events

@@ -353,7 +353,8 @@ namespace SuperShootEmUp.Components
 
         /// <summary>
         /// Builds the path by following Parent links back from endCell and converts grid cells to
-        /// pixels at 32 per cell. A null endCell gives an empty path.
+        /// pixels at 32 per cell. A null endCell (no path found) gives an empty path, and the
+        /// player stays where it is and tracks its enemy.
         /// </summary>
         public void SetPath(CellRef endCell, bool firstPath)
         {
@@ -362,6 +363,8 @@ namespace SuperShootEmUp.Components
             if (endCell == null)
             {
                 ChangeState(CpuState.Tracking);
+                _path.Clear();
+                return;
             }
             _path.Clear();
 
@@ -377,8 +380,7 @@ namespace SuperShootEmUp.Components
                 _path.RemoveAt(0); // remove first point since we normally will be on it
             }
 
-            // Places the player on the path start. If endCell is null the path is empty, and
-            // reading _path[0] throws.
+            // Places the player on the path start.
             if (firstPath == true)
             {
                 x = _path[0].X;

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Xml;
 using System.Windows;
@@ -119,7 +120,8 @@ namespace SuperShootEmUp.Components
 
             BitmapImage background = new BitmapImage();
             background.CreateOptions = BitmapCreateOptions.None;
-            background.SetSource(Application.GetResourceStream(new Uri("SuperShootEmUp2;component/images/backgrounds/new/" + levelNo.ToString() + ".jpg", UriKind.Relative)).Stream);
+            using Stream backgroundStream = Application.GetResourceStream(new Uri("SuperShootEmUp2;component/images/backgrounds/new/" + levelNo.ToString() + ".jpg", UriKind.Relative)).Stream;
+            background.SetSource(backgroundStream);
             _backgroundImage = new WriteableBitmap(background);
 
             UseLayoutRounding = true;
@@ -265,7 +267,7 @@ namespace SuperShootEmUp.Components
             XmlReaderSettings xs = new XmlReaderSettings();
             xs.XmlResolver = new XmlXapResolver();
 
-            XmlReader reader = XmlReader.Create(url);
+            using XmlReader reader = XmlReader.Create(url);
 
             Destructable destructable;
             Collidable element = null;
@@ -1237,6 +1239,7 @@ namespace SuperShootEmUp.Components
             // Level and reused.
             if (_localPlayer != null)
             {
+                _localPlayer.MoveStart -= new GameVisualEventHandler(player_MoveStart);
                 _localPlayer.MoveEnd -= new GameVisualEventHandler(player_MoveEnd);
                 _localPlayer.CanCharacterMove -= new GameVisualEventHandler(humanPlayer_CanCharacterMove);
                 _localPlayer.WeaponFire -= new GameVisualEventHandler(player_WeaponFire);
@@ -1339,7 +1342,8 @@ namespace SuperShootEmUp.Components
 
             BitmapImage background = new BitmapImage();
             background.CreateOptions = BitmapCreateOptions.None;
-            background.SetSource(Application.GetResourceStream(new Uri("SuperShootEmUp2;component/images/" + image + ".png", UriKind.Relative)).Stream);
+            using Stream dirtStream = Application.GetResourceStream(new Uri("SuperShootEmUp2;component/images/" + image + ".png", UriKind.Relative)).Stream;
+            background.SetSource(dirtStream);
             WriteableBitmap dirt = new WriteableBitmap(background);
             // The scorch is stamped into the background bitmap itself, so it stays for the rest of
             // the level. Tank scorches are 102x98 and shifted 32 pixels up and left to centre on
@@ -2238,6 +2242,7 @@ namespace SuperShootEmUp.Components
                         {
                             e.Cancel = true;
                             DetonateMine(bullet, _players[index]);
+                            break;
                         }
                     }
                     else if (_players[index] != bullet.Owner && Common.SegmentIntersectRectangle(p1, p2, _players[index]))

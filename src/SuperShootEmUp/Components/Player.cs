@@ -238,7 +238,12 @@ namespace SuperShootEmUp.Components
 			base.Reset();
 
 			TurningSpeed = 4;
-			_shieldTimer = 0;
+			// A shield still up is taken down with its image.
+			if (IsShieldEnabled)
+			{
+				_shieldTimer = 0;
+				SetShieldState(false);
+			}
 		}
 
         public override void Update()

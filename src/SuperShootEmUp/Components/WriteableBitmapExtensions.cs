@@ -172,6 +172,7 @@ namespace SuperShootEmUp.Components
                         if (sp < 0 || sp >= sourceLength)
                         {
                             sa = 0;
+                            sc = 0;
                         }
                         else
                         {
