@@ -508,7 +508,7 @@ namespace SuperShootEmUp2
             }
             if (gameoverLogo.Visibility == Visibility.Visible)
             {
-                if (_level.LocalPlayer.Score > 0)
+                if (_level.LocalPlayer.Score > 0 && _level.GameType != GameType.Battle)
                 {
                     SaveHighscore(-1, _level.LocalPlayer.Score);
                 }
@@ -646,20 +646,32 @@ namespace SuperShootEmUp2
 
             tag = (int)e.Tag;
             _highscores.Clear();
-            while (xmlReader.Read())
+            try
             {
-                if (xmlReader.NodeType == XmlNodeType.Element && xmlReader.Name == "s")
+                while (xmlReader.Read())
                 {
-                    highscore = new Highscore()
+                    if (xmlReader.NodeType == XmlNodeType.Element && xmlReader.Name == "s")
                     {
-                        Username = xmlReader.GetAttribute("user"),
-                        Date = DateTime.Parse(xmlReader.GetAttribute("date")),
-                        Score = int.Parse(xmlReader.GetAttribute("score"))
-                    };
-                    _highscores.Add(highscore);
+                        highscore = new Highscore()
+                        {
+                            Username = xmlReader.GetAttribute("user"),
+                            Date = DateTime.Parse(xmlReader.GetAttribute("date")),
+                            Score = int.Parse(xmlReader.GetAttribute("score"))
+                        };
+                        _highscores.Add(highscore);
+                    }
                 }
             }
-            xmlReader.Close();
+            catch (Exception)
+            {
+                // An answer that is not a list of scores (an error page, an empty answer) is
+                // dropped as a failed request is, and the table stays as it was.
+                return;
+            }
+            finally
+            {
+                xmlReader.Close();
+            }
 
             DrawHighscoreTable(tag);
         }
@@ -744,6 +756,7 @@ namespace SuperShootEmUp2
         {
             levelSelect.Visibility = Visibility.Collapsed;
             _currentLevelNumber = 1;
+            _currentPlayer = null;
             OnGameStart(0, GameType.Shooter,new List<PowerupType>(),new Dictionary<int,PlayerDefinition>());
             GameFadeIn.Begin();
             startGame.Visibility = Visibility.Collapsed;

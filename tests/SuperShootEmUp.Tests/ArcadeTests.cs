@@ -59,6 +59,14 @@ namespace SuperShootEmUp.Tests
             Assert.Equal(3, level.Players.Count);
             Assert.Equal(new Point(32, 32), new Point(human.x, human.y));
 
+            // Quit: a new arcade run starts on level 1 with a new tank and no score.
+            host.Run("click quitButton", "frames 60", "click startGame", "click arcadeStart", "frames 40");
+            level = host.Level();
+            Assert.Equal(1, level.LevelNo);
+            Assert.NotSame(human, level.LocalPlayer);
+            Assert.Equal(0, level.LocalPlayer.Score);
+            human = level.LocalPlayer;
+
             // The human tank shot: game over.
             human.WeaponHit(new Bullet("../images/bullet", 1, 1) { Owner = level.Players.OfType<CpuPlayer>().First(), Strength = 10 });
             host.Run("frames 310");

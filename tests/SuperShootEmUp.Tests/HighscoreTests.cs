@@ -100,6 +100,22 @@ namespace SuperShootEmUp.Tests
         }
 
         [Fact]
+        public void BattleEndingWithAScoreGoesToTheBattleBoardAlone()
+        {
+            Submit("Carol", 300, -1);
+            var host = GameHost.Start(_site, GameHost.NewStorage(), "un=Alex");
+            host.Run("frames 120", "click startGame", "click battleStart", "select mapSelect 9", "select timeSelect 0", "click START");
+            host.Level().LocalPlayer.Score = 420;
+            host.Run("frames 3700");
+
+            RunUntil(host, () => Title(host) == "Battle Mode" && Board(host).Contains("Alex"));
+            host.Run("click gameoverButton", "frames 120", "click HighscoresControlRight");
+            RunUntil(host, () => Title(host) == "Arcade Mode");
+            Assert.Equal(new[] { "1", "Carol", "000300" }, Board(host));
+            Assert.Empty(Plugin.Errors);
+        }
+
+        [Fact]
         public void PlaysAreRecordedWhenLevelOneOrABattleStarts()
         {
             var host = GameHost.Start(_site, GameHost.NewStorage(), "un=Alex");
