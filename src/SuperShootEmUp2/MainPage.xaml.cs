@@ -683,7 +683,7 @@ namespace SuperShootEmUp2
 
         private void gameoverButton_Click(object sender, RoutedEventArgs e)
         {
-            if (Common.Username.Length > 0 && _level.LocalPlayer.Score > 0 && _currentPlayer == null)
+            if (Common.Username.Length > 0 && _level.LocalPlayer.Score > 0 && _currentPlayer == null && _level.GameType != GameType.Battle)
             {
                 yourHighScore.Text = _level.LocalPlayer.Score.ToString().PadLeft(6, '0');
                 youHaveAHighScore.Visibility = Visibility.Visible;

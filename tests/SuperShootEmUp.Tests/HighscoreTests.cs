@@ -109,7 +109,9 @@ namespace SuperShootEmUp.Tests
             host.Run("frames 3700");
 
             RunUntil(host, () => Title(host) == "Battle Mode" && Board(host).Contains("Alex"));
-            host.Run("click gameoverButton", "frames 120", "click HighscoresControlRight");
+            host.Run("click gameoverButton");
+            Assert.False(PluginHost.IsVisible(host.Find("youHaveAHighScore")));
+            host.Run("frames 120", "click HighscoresControlRight");
             RunUntil(host, () => Title(host) == "Arcade Mode");
             Assert.Equal(new[] { "1", "Carol", "000300" }, Board(host));
             Assert.Empty(Plugin.Errors);
