@@ -400,7 +400,7 @@ namespace SuperShootEmUp.Components
 				if (this.HP <= 0)
 				{
 					this.HP = 0;
-					Died(hit as Bullet);
+					Died(hit);
 				}
 			}
 		}
@@ -499,7 +499,7 @@ namespace SuperShootEmUp.Components
 		protected virtual Point GetNextPosition(Point dir, double rotation, bool forcedCheck)
 		{
 			Point lastValidPosition = new Point(x, y); // Only updated if the new position is valid
-			Point umpteenthValidPosition = new Point(x, y); // Updated every half loop, always valid
+			Point stepPosition = new Point(x, y); // Updated every half loop, then checked
 
 			GameVisualEventArgs args = new GameVisualEventArgs();
 			// Raised without a null check, so a MoveStart handler is required.
@@ -507,12 +507,12 @@ namespace SuperShootEmUp.Components
 
 			for (int i = 0; i < 2; ++i)
 			{
-				umpteenthValidPosition = new Point(lastValidPosition.X, lastValidPosition.Y);
+				stepPosition = new Point(lastValidPosition.X, lastValidPosition.Y);
 				Point scaledDirection = new Point(Direction.X * (Speed.X * Acceleration) * 0.5, Direction.Y * (Speed.Y * Acceleration) * 0.5);
-				umpteenthValidPosition.X += scaledDirection.X;
-				umpteenthValidPosition.Y += scaledDirection.Y;
+				stepPosition.X += scaledDirection.X;
+				stepPosition.Y += scaledDirection.Y;
 				args.Index = i;
-				args.NewPosition = umpteenthValidPosition;
+				args.NewPosition = stepPosition;
 				args.Direction = dir;
 				args.Offset = scaledDirection;
 				args.UseNewPosition = false;
@@ -559,12 +559,12 @@ namespace SuperShootEmUp.Components
 				}
 				else
 				{
-					bool validPosition = CheckPosition(ref umpteenthValidPosition, 1);
+					bool validPosition = CheckPosition(ref stepPosition, 1);
 
 					// Should this happen. Only set the rotation if the position was valid
 					if (validPosition)
 					{
-						lastValidPosition = new Point(umpteenthValidPosition.X, umpteenthValidPosition.Y);
+						lastValidPosition = new Point(stepPosition.X, stepPosition.Y);
 						// Uses the rotation passed in, so any nudge made in the cancelled half
 						// step is replaced once a step succeeds.
 						Rotation = rotation;

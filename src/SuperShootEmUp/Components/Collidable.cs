@@ -28,14 +28,14 @@ namespace SuperShootEmUp.Components
         /// </summary>
         public int GridX
         {
-            get { return (int)Math.Round(x / 32.0); }
-            set { x = value * 32; }
+            get { return (int)Math.Round(x / PathFindingMap.CellWidth); }
+            set { x = value * PathFindingMap.CellWidth; }
         }
 
         public int GridY
         {
-            get { return (int)Math.Round(y / 32.0); }
-            set { y = value * 32; }
+            get { return (int)Math.Round(y / PathFindingMap.CellHeight); }
+            set { y = value * PathFindingMap.CellHeight; }
         }
 
         #endregion Properties

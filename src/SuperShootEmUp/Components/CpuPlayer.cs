@@ -370,7 +370,7 @@ namespace SuperShootEmUp.Components
 
             while (current != null)
             {
-                _path.Insert(0, new Point(current.X * 32, current.Y * 32));
+                _path.Insert(0, new Point(current.X * PathFindingMap.CellWidth, current.Y * PathFindingMap.CellHeight));
                 current = current.Parent;
             }
             if (_path.Count > 1)
@@ -516,7 +516,7 @@ namespace SuperShootEmUp.Components
         /// </summary>
         public override void SelectNextTarget(List<Destructable> targets)
         {
-            var fndValidTarget = false;
+            var foundValidTarget = false;
             int extraChance = 0;
 
             Common.Debug("SelectNextTarget");
@@ -532,9 +532,8 @@ namespace SuperShootEmUp.Components
             {
                 if (item is Powerup && Common.Random.Next(ChanceGrabPowerups + extraChance) == 0)
                 {
-                    // IsTargetInLOS returns true when the target cannot be seen, so hidden targets
-                    // are skipped.
-                    if (IsTargetInLOS(item) == true)
+                    // Hidden targets are skipped.
+                    if (IsTargetHidden(item) == true)
                     {
                         continue;
                     }
@@ -542,30 +541,30 @@ namespace SuperShootEmUp.Components
                     SetEnemy(item);
                     _hasTargetToMoveTo = false; // dont run over the powerup until its in line of sight
                                                 // want turning to start thats why
-                    fndValidTarget = true;
+                    foundValidTarget = true;
                     break;
                 }
                 else if (item is Player && Common.Random.Next(ChanceGetOtherPlayers) == 0)
                 {
-                    if (IsTargetInLOS(item) == true)
+                    if (IsTargetHidden(item) == true)
                     {
                         continue;
                     }
                     Common.Debug("Going for an enemy");
                     SetEnemy(item);
-                    fndValidTarget = true;
+                    foundValidTarget = true;
                     break;
                 }
-                else if (Common.Random.Next(ChanceShootDestructibles + extraChance) == 0 && IsTargetInLOS(item) == false)
+                else if (Common.Random.Next(ChanceShootDestructibles + extraChance) == 0 && IsTargetHidden(item) == false)
                 {
                     Common.Debug("Going for a destructable");
                     SetEnemy(item);
-                    fndValidTarget = true;
+                    foundValidTarget = true;
                     break;
                 }
             }
 
-            if (fndValidTarget == false)
+            if (foundValidTarget == false)
             {
                 // well just run into the next destructable
                 if (targets.Count > 0)
@@ -578,7 +577,7 @@ namespace SuperShootEmUp.Components
             }
         }
 
-        private bool IsTargetInLOS(Destructable target)
+        private bool IsTargetHidden(Destructable target)
         {
             GameVisualEventArgs e = new GameVisualEventArgs();
             e.Source = target;
@@ -591,7 +590,7 @@ namespace SuperShootEmUp.Components
 
         protected override Point GetNextPosition(Point dir, double rotation, bool forcedCheck)
         {
-            Point r = new Point(x, y);
+            Point result = new Point(x, y);
             // Moves along Direction, not the rotation argument. The step is Speed times
             // Acceleration times _speedMod, so it is 10% of full speed while turning sharply.
             Point p = new Point(x + (Direction.X * (Speed.X * Acceleration) * _speedMod), y + (Direction.Y * (Speed.Y * Acceleration) * _speedMod));
@@ -599,18 +598,18 @@ namespace SuperShootEmUp.Components
 
             // CheckPosition snaps the point onto a reached waypoint and returns false there, so
             // the snapped point is not committed and the position holds for that frame.
-            bool l = CheckPosition(ref p, 1.0);
+            bool valid = CheckPosition(ref p, 1.0);
             e.NewPosition = p;
             RaiseMoveStart(e);
             RaiseCanCharacterMove(e);
             RaiseMoveEnd(e);
-            if (l == true)
+            if (valid == true)
             {
-                r = new Point(p.X, p.Y);
+                result = new Point(p.X, p.Y);
                 Rotation = rotation;
             }
 
-            return r;
+            return result;
         }
 
         private bool TurnToUpdate()
@@ -633,7 +632,7 @@ namespace SuperShootEmUp.Components
 
         protected override bool CheckPosition(ref Point newPosition, double scope)
         {
-            bool rslt = true;
+            bool result = true;
 
             if (_path.Count > 0)
             {
@@ -654,13 +653,13 @@ namespace SuperShootEmUp.Components
                                 {
                                     ChangeState(CpuState.Tracking);
                                 }
-                                rslt = false;
+                                result = false;
                             }
                         }
                     }
                 }
             }
-            return rslt;
+            return result;
         }
     }
 }

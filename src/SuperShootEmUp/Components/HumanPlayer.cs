@@ -118,13 +118,13 @@ namespace SuperShootEmUp.Components
         /// </summary>
         public void SetPath(CellRef endCell, bool firstPath)
         {
-            CellRef actual = endCell;
+            CellRef current = endCell;
             _path.Clear();
 
-            while (actual != null)
+            while (current != null)
             {
-                _path.Insert(0, new Point(actual.X * 32, actual.Y * 32));
-                actual = actual.Parent;
+                _path.Insert(0, new Point(current.X * PathFindingMap.CellWidth, current.Y * PathFindingMap.CellHeight));
+                current = current.Parent;
             }
             // The first path puts the unit on the start cell and faces it toward the second point
             // when there is one.
@@ -290,9 +290,7 @@ namespace SuperShootEmUp.Components
         /// </summary>
         protected override bool CheckPosition(ref Point newPosition, double scope)
         {
-            bool retVal = true;
-
-            return retVal;
+            return true;
         }
 
         /// <summary>

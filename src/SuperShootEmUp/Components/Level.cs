@@ -222,7 +222,7 @@ namespace SuperShootEmUp.Components
         {
             MediaElement element = (MediaElement)sender;
             SoundType tag = (SoundType)element.Tag;
-            Common.SoundsCanvas.Children.Remove((MediaElement)sender);
+            Common.SoundsCanvas.Children.Remove(element);
             _soundsPlaying[tag]--;
         }
         #endregion
@@ -271,7 +271,7 @@ namespace SuperShootEmUp.Components
 
             Destructable destructable;
             Collidable element = null;
-            Point tmp = new Point();
+            Point position = new Point();
             int gridY = 0;
             int gridX = 0;
             string image;
@@ -342,7 +342,7 @@ namespace SuperShootEmUp.Components
                     // Each Row moves down 32 pixels, so a row's grid index is its Row order within
                     // the file.
                     row = reader.GetAttribute("Data");
-                    tmp.X = 0;
+                    position.X = 0;
                     gridX = 0;
 
                     foreach (char square in row)
@@ -609,8 +609,8 @@ namespace SuperShootEmUp.Components
 
                         if (element != null)
                         {
-                            element.x = tmp.X;
-                            element.y = tmp.Y;
+                            element.x = position.X;
+                            element.y = position.Y;
                             element.UpdateZ();
                             _objects.Children.Add(element);                            
                             _activeInObjects.Add(element);                            
@@ -620,11 +620,11 @@ namespace SuperShootEmUp.Components
                         // columns the grid row gets. Grid is indexed [x, y].
                         _pathFindingMap.Grid[gridX, gridY] = new CellContent(type, element);
 
-                        tmp.X = tmp.X + 32;
+                        position.X = position.X + PathFindingMap.CellWidth;
                         gridX++;
                     }
 
-                    tmp.Y = tmp.Y + 32;
+                    position.Y = position.Y + PathFindingMap.CellHeight;
                     gridY++;
                 }
             } while (reader.Read());
@@ -1320,7 +1320,7 @@ namespace SuperShootEmUp.Components
 
         private void AddDirt(Destructable destructable)
         {
-            string image = "dirt2";
+            string image;
             double width, height;
             double x = destructable.x;
             double y = destructable.y;
@@ -1449,10 +1449,10 @@ namespace SuperShootEmUp.Components
             int i;
             int gridX;
             int gridY;
-            int multiple = 0;
+            int rocketDrops = 0;
             int mineDrops = 0;
-            int count1 = 0;
-            int count2 = 0;
+            int laser3Drops = 0;
+            int plasmaDrops = 0;
             int divideBy = 0;
 
             // divideBy is a bit shift. In Battle, speed, wheel, energy and shield drops are halved
@@ -1467,17 +1467,17 @@ namespace SuperShootEmUp.Components
             {
                 // Ammo-style pickups drop as far fewer crates. 25 rocket pickups give 2 crates,
                 // 120 laser or plasma pickups give 2, and 7 mine pickups give 2.
-                multiple = player.RocketPickups / 10;
+                rocketDrops = player.RocketPickups / 10;
             }
 
             if (player.Laser3Pickups > 0)
             {
-                count1 = player.Laser3Pickups / 50;
+                laser3Drops = player.Laser3Pickups / 50;
             }
 
             if (player.PlasmaPickups > 0)
             {
-                count2 = player.PlasmaPickups / 50;
+                plasmaDrops = player.PlasmaPickups / 50;
             }
 
             if (player.MinePickups > 0)
@@ -1517,7 +1517,7 @@ namespace SuperShootEmUp.Components
                 }
             }
 
-            for (i = 0; i < multiple; i++)
+            for (i = 0; i < rocketDrops; i++)
             {
                 GetRandomDropPosition(player, out gridX, out gridY);
 
@@ -1547,7 +1547,7 @@ namespace SuperShootEmUp.Components
                 }
             }
 
-            for (i = 0; i < count1; i++)
+            for (i = 0; i < laser3Drops; i++)
             {
                 GetRandomDropPosition(player, out gridX, out gridY);
 
@@ -1557,7 +1557,7 @@ namespace SuperShootEmUp.Components
                 }
             }
 
-            for (i = 0; i < count2; i++)
+            for (i = 0; i < plasmaDrops; i++)
             {
                 GetRandomDropPosition(player, out gridX, out gridY);
 
@@ -1586,8 +1586,8 @@ namespace SuperShootEmUp.Components
                     {
                         // Path points are pixel positions. Dividing by the 32-pixel cell size and
                         // rounding gives grid cells, so a point at 96 maps to cell 3.
-                        x = (int)Math.Round(player.Path[i].X / 32);
-                        y = (int)Math.Round(player.Path[i].Y / 32);
+                        x = (int)Math.Round(player.Path[i].X / PathFindingMap.CellWidth);
+                        y = (int)Math.Round(player.Path[i].Y / PathFindingMap.CellHeight);
 
                         if (gridX == x && gridY == y)
                         {
@@ -1722,25 +1722,23 @@ namespace SuperShootEmUp.Components
 
         private bool IsCellEmpty(int x, int y)
         {
-            // The local variable holds the opposite of what its name says: it is true when the
-            // cell is occupied. The method returns true only when the grid cell is Empty and no
-            // player, alive or dead, stands on it.
-            bool empty = _pathFindingMap.Get(x, y).Type == GridElement.Empty ? false : true;
+            // True only when the grid cell is Empty and no player, alive or dead, stands on it.
+            bool occupied = _pathFindingMap.Get(x, y).Type != GridElement.Empty;
 
             // Also check if another player is in the spot:
-            if (!empty)
+            if (!occupied)
             {
                 foreach (Player player in _players)
                 {
                     if (player.GridX == x && player.GridY == y)
                     {
-                        empty = true;
+                        occupied = true;
                         break;
                     }
                 }
             }
 
-            return !empty;
+            return !occupied;
         }
 
         private void DropBonus(PowerupType type, int x, int y)
@@ -1767,7 +1765,6 @@ namespace SuperShootEmUp.Components
             x = -1;
             y = -1;
 
-            i = 0;
             // Only 5 tries are made. If none finds an empty cell, x and y keep the last
             // coordinates tried, and DropBonus skips the drop because that cell is not Empty.
             while (i < 5)
@@ -1794,7 +1791,7 @@ namespace SuperShootEmUp.Components
         /// </summary>
         private void player_CharacterSelected(object sender, GameVisualEventArgs e)
         {
-            ((Player)_selected[0]).SetEnemy((Character)sender);
+            _selected[0].SetEnemy((Character)sender);
         }
 
         private void player_CheckExists(object sender, GameVisualEventArgs e)
@@ -1830,15 +1827,15 @@ namespace SuperShootEmUp.Components
 
             // Casting truncates here, while UnitSpawned rounds. Both give the same cell only for
             // points aligned to the 32-pixel grid.
-            gridX = (int)(player.Path[0].X / 32);
-            gridY = (int)(player.Path[0].Y / 32);
+            gridX = (int)(player.Path[0].X / PathFindingMap.CellWidth);
+            gridY = (int)(player.Path[0].Y / PathFindingMap.CellHeight);
             nextGridX = gridX;
             nextGridY = gridY;
 
             if (player.Path.Count > 1)
             {
-                nextGridX = (int)(player.Path[1].X / 32);
-                nextGridY = (int)(player.Path[1].Y / 32);
+                nextGridX = (int)(player.Path[1].X / PathFindingMap.CellWidth);
+                nextGridY = (int)(player.Path[1].Y / PathFindingMap.CellHeight);
             }
 
             foreach (Player visual in _players)
@@ -1891,7 +1888,7 @@ namespace SuperShootEmUp.Components
                         Destructable dest = (Destructable)visual;
                         dest.GCost = Common.GetDistanceValue(player.GridX, player.GridY, dest.GridX, dest.GridY);
 
-                        targets.Add((Destructable)visual);
+                        targets.Add(dest);
                     }
                 }
                 else if (visual is Destructable && visual != player)
@@ -1899,16 +1896,16 @@ namespace SuperShootEmUp.Components
                     Destructable dest = (Destructable)visual;
                     dest.GCost = Common.GetDistanceValue(player.GridX, player.GridY, dest.GridX, dest.GridY);
 
-                    targets.Add((Destructable)visual);
+                    targets.Add(dest);
                 }
             }
 
             // The comparer sorts nearest first by GCost, the grid distance set above.
-            targets.Sort(SortDestructablesByDistanceCallbackDesc);
+            targets.Sort(SortDestructablesByDistanceAsc);
             player.SelectNextTarget(targets);
         }
 
-        private int SortDestructablesByDistanceCallbackDesc(Destructable a, Destructable b)
+        private int SortDestructablesByDistanceAsc(Destructable a, Destructable b)
         {
             return a.GCost.CompareTo(b.GCost);
         }
@@ -1954,7 +1951,7 @@ namespace SuperShootEmUp.Components
         {
             CellContent cell = _pathFindingMap.Get(x, y);
 
-            return cell.Type == GridElement.Mine ? false : true;
+            return cell.Type != GridElement.Mine;
         }
 
         private void player_WeaponFire(object sender, GameVisualEventArgs e)
@@ -2065,7 +2062,7 @@ namespace SuperShootEmUp.Components
                         bullet.Strength = 0.95;
                         bullet.Width = 30;
                         bullet.Height = 32;
-                        ((Mine)bullet).Detonate += new EventHandler(Level_Detonate);
+                        ((Mine)bullet).Detonate += new EventHandler(mine_Detonate);
                         break;
                     case WeaponType.TankShell:
                         bullet = new Bullet("../images/shell", 1, 1);
@@ -2163,7 +2160,7 @@ namespace SuperShootEmUp.Components
             return bullet;
         }
 
-        private void Level_Detonate(object sender, EventArgs e)
+        private void mine_Detonate(object sender, EventArgs e)
         {
             Mine mine = (Mine)sender;            
             DetonateMine(mine, null);            
@@ -2172,7 +2169,6 @@ namespace SuperShootEmUp.Components
         private void visual_CanElementMove(object sender, GameVisualEventArgs e)
         {
             Bullet bullet = (Bullet)sender;
-            Explosion explosion;
             Point p1;
             Point p2;
 
@@ -2193,8 +2189,8 @@ namespace SuperShootEmUp.Components
                     bullet.Visibility = Visibility.Collapsed;                    
                     _activeInObjects.Remove(bullet);
 
-                    explosion = CreateExplosion(p1.X, p1.Y, 0, bullet.GetExplosionScale());
-                    PlayBulleHitSound(bullet);
+                    CreateExplosion(p1.X, p1.Y, 0, bullet.GetExplosionScale());
+                    PlayBulletHitSound(bullet);
 
                     return;
                 }
@@ -2212,8 +2208,8 @@ namespace SuperShootEmUp.Components
                         _weaponSpares[bullet.Type].Add(bullet);                        
                         bullet.Visibility = Visibility.Collapsed;                        
                         _activeInObjects.Remove(bullet);
-                        explosion = CreateExplosion(p1.X, p1.Y, 0, bullet.GetExplosionScale());
-                        PlayBulleHitSound(bullet);
+                        CreateExplosion(p1.X, p1.Y, 0, bullet.GetExplosionScale());
+                        PlayBulletHitSound(bullet);
 
                         if (bullet.ItemsInPath[index] is Destructable)
                         {
@@ -2257,8 +2253,8 @@ namespace SuperShootEmUp.Components
                             _players[index].WeaponHit(bullet);
                         }
 
-                        explosion = CreateExplosion(p1.X, p1.Y, 0, bullet.GetExplosionScale());
-                        PlayBulleHitSound(bullet);
+                        CreateExplosion(p1.X, p1.Y, 0, bullet.GetExplosionScale());
+                        PlayBulletHitSound(bullet);
 
                         break;
                     }
@@ -2305,7 +2301,7 @@ namespace SuperShootEmUp.Components
             }
         }
 
-        private void PlayBulleHitSound(Bullet bullet)
+        private void PlayBulletHitSound(Bullet bullet)
         {
             switch (bullet.Type)
             {
@@ -2521,7 +2517,7 @@ namespace SuperShootEmUp.Components
                 Powerup powerup = cell.Content as Powerup;
 
                 // Pick up bonus:
-                if (player.PickUp(cell.Content as Powerup))
+                if (player.PickUp(powerup))
                 {
                     PlayPowerupSound(powerup);
                     _powerupSpares[powerup.Type].Add(powerup);
@@ -2714,12 +2710,10 @@ namespace SuperShootEmUp.Components
         {
             _testing.Children.Clear();
             Rectangle r;
-            Rectangle forRef;
 
             foreach (Point p in player.Path)
             {
-                forRef = new Rectangle() { Fill = new SolidColorBrush(Color.FromArgb(64, 0, 255, 255)), Width = 32, Height = 32 };
-                r = forRef;
+                r = new Rectangle() { Fill = new SolidColorBrush(Color.FromArgb(64, 0, 255, 255)), Width = 32, Height = 32 };
 
                 Canvas.SetLeft(r, p.X);
                 Canvas.SetTop(r, p.Y);

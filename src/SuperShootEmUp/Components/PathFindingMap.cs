@@ -57,7 +57,7 @@ namespace SuperShootEmUp.Components
 
 
 
-        private bool ConstainsCell(List<CellRef> cells, int index)
+        private bool ContainsCell(List<CellRef> cells, int index)
         {
             return IndexOfCell(cells, index) >= 0;
         }
@@ -360,9 +360,9 @@ namespace SuperShootEmUp.Components
                 }
 
                 c = Get(current, current.X-1, current.Y-1, 14, targetX, targetY, current.X, current.Y-1, current.X-1, current.Y);
-                if ((c != null) && (!ConstainsCell(closedList, c.Index)))
+                if ((c != null) && (!ContainsCell(closedList, c.Index)))
                 {
-                    if (!ConstainsCell(openedList, c.Index))
+                    if (!ContainsCell(openedList, c.Index))
                     {
                         openedList.Add(c);
                     }
@@ -373,9 +373,9 @@ namespace SuperShootEmUp.Components
                 }
 
                 c = Get(current, current.X, current.Y - 1, 10, targetX, targetY, -1, -1, -1, -1);
-                if ((c != null) && (!ConstainsCell(closedList, c.Index)))
+                if ((c != null) && (!ContainsCell(closedList, c.Index)))
                 {
-                    if (!ConstainsCell(openedList, c.Index))
+                    if (!ContainsCell(openedList, c.Index))
                     {
                         openedList.Add(c);
                     }
@@ -386,9 +386,9 @@ namespace SuperShootEmUp.Components
                 }
 
                 c = Get(current, current.X + 1, current.Y - 1, 14, targetX, targetY, current.X, current.Y-1, current.X+1, current.Y);
-                if ((c != null) && (!ConstainsCell(closedList, c.Index)))
+                if ((c != null) && (!ContainsCell(closedList, c.Index)))
                 {
-                    if (!ConstainsCell(openedList, c.Index))
+                    if (!ContainsCell(openedList, c.Index))
                     {
                         openedList.Add(c);
                     }
@@ -399,9 +399,9 @@ namespace SuperShootEmUp.Components
                 }
 
                 c = Get(current, current.X - 1, current.Y, 10, targetX, targetY, -1, -1, -1, -1);
-                if ((c != null) && (!ConstainsCell(closedList, c.Index)))
+                if ((c != null) && (!ContainsCell(closedList, c.Index)))
                 {
-                    if (!ConstainsCell(openedList, c.Index))
+                    if (!ContainsCell(openedList, c.Index))
                     {
                         openedList.Add(c);
                     }
@@ -412,9 +412,9 @@ namespace SuperShootEmUp.Components
                 }
 
                 c = Get(current, current.X + 1, current.Y, 10, targetX, targetY, -1, -1, -1, -1);
-                if ((c != null) && (!ConstainsCell(closedList, c.Index)))
+                if ((c != null) && (!ContainsCell(closedList, c.Index)))
                 {
-                    if (!ConstainsCell(openedList, c.Index))
+                    if (!ContainsCell(openedList, c.Index))
                     {
                         openedList.Add(c);
                     }
@@ -425,9 +425,9 @@ namespace SuperShootEmUp.Components
                 }
 
                 c = Get(current, current.X - 1, current.Y + 1, 14, targetX, targetY, current.X-1, current.Y, current.X, current.Y+1);
-                if ((c != null) && (!ConstainsCell(closedList, c.Index)))
+                if ((c != null) && (!ContainsCell(closedList, c.Index)))
                 {
-                    if (!ConstainsCell(openedList, c.Index))
+                    if (!ContainsCell(openedList, c.Index))
                     {
                         openedList.Add(c);
                     }
@@ -438,9 +438,9 @@ namespace SuperShootEmUp.Components
                 }
 
                 c = Get(current, current.X, current.Y + 1, 10, targetX, targetY, -1, -1, -1, -1);
-                if ((c != null) && (!ConstainsCell(closedList, c.Index)))
+                if ((c != null) && (!ContainsCell(closedList, c.Index)))
                 {
-                    if (!ConstainsCell(openedList, c.Index))
+                    if (!ContainsCell(openedList, c.Index))
                     {
                         openedList.Add(c);
                     }
@@ -451,9 +451,9 @@ namespace SuperShootEmUp.Components
                 }
 
                 c = Get(current, current.X + 1, current.Y + 1, 14, targetX, targetY, current.X+1, current.Y, current.X, current.Y+1);
-                if ((c != null) && (!ConstainsCell(closedList, c.Index)))
+                if ((c != null) && (!ContainsCell(closedList, c.Index)))
                 {
-                    if (!ConstainsCell(openedList, c.Index))
+                    if (!ContainsCell(openedList, c.Index))
                     {
                         openedList.Add(c);
                     }

@@ -22,7 +22,7 @@ namespace SuperShootEmUp.Components
 
 		#endregion
 		
-		#region Propterties
+		#region Properties
 
 		/// <summary>
 		/// A NaN value stores 0 but leaves the canvas position and Z order as they were.
