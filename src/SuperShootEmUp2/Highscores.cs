@@ -14,7 +14,7 @@ namespace SuperShootEmUp2
     public partial class Highscores : UserControl
     {
         Brush _headerBackground;
-        SolidColorBrush _rowBackground, _altRowBackground, _headerForeground, _RowForeground, _selectedForeground;
+        SolidColorBrush _rowBackground, _altRowBackground, _headerForeground, _rowForeground, _selectedForeground;
 
         public event EventHandler ChangeHighscores;
 
@@ -30,7 +30,7 @@ namespace SuperShootEmUp2
             _rowBackground = new SolidColorBrush(Color.FromArgb(255, 128, 128, 128));
             _altRowBackground = new SolidColorBrush(Color.FromArgb(255, 90, 90, 90));
             _headerForeground = new SolidColorBrush(Color.FromArgb(255, 255, 255, 255));
-            _RowForeground = new SolidColorBrush(Color.FromArgb(255, 240, 240, 240));
+            _rowForeground = new SolidColorBrush(Color.FromArgb(255, 240, 240, 240));
             _selectedForeground = new SolidColorBrush(Color.FromArgb(255, 255, 255, 0));
 
             Built = false;
@@ -46,9 +46,9 @@ namespace SuperShootEmUp2
         /// Rebuilds the table from scratch. LevelNumber is set first because AddHeader and AddRow
         /// read it to choose the score label and format.
         /// </summary>
-        public void Build(int trackNo, string name, List<Highscore> scores)
+        public void Build(int levelNumber, string name, List<Highscore> scores)
         {
-            LevelNumber = trackNo;
+            LevelNumber = levelNumber;
             Header.Children.Clear();
             Header.RowDefinitions.Clear();
             Header.ColumnDefinitions.Clear();
@@ -98,7 +98,7 @@ namespace SuperShootEmUp2
 
         public void AddRow(int rank, Highscore score, Brush background)
         {
-            SolidColorBrush useForeground = _RowForeground;
+            SolidColorBrush useForeground = _rowForeground;
             // Every row whose username equals the current player's is drawn in yellow, so
             // duplicates are all highlighted.
             if (score.Username == Common.Username)

@@ -417,30 +417,30 @@ namespace SuperShootEmUp2
         {
             if (sender is HumanPlayer)
             {
-                HumanPlayer plyr = (HumanPlayer)sender;
-                switch (plyr.WeaponType)
+                HumanPlayer player = (HumanPlayer)sender;
+                switch (player.WeaponType)
                 {
                     case WeaponType.Laser3:
                         weaponCount.Source = new BitmapImage(new Uri("images/powerupLaser3_1.png", UriKind.Relative));
-                        RocketBonuses.Text = "x " + plyr.Laser3Pickups.ToString();
+                        RocketBonuses.Text = "x " + player.Laser3Pickups.ToString();
                         generalWeaponPanel.Visibility = Visibility.Visible;
                         break;
                     case WeaponType.Mine:
 
                         weaponCount.Source = new BitmapImage(new Uri("images/powerupMine_1.png", UriKind.Relative));
-                        RocketBonuses.Text = "x " + plyr.MinePickups.ToString();
+                        RocketBonuses.Text = "x " + player.MinePickups.ToString();
                         generalWeaponPanel.Visibility = Visibility.Visible;
                         break;
                     case WeaponType.Plasma:
 
                         weaponCount.Source = new BitmapImage(new Uri("images/powerupPlasma_1.png", UriKind.Relative));
-                        RocketBonuses.Text = "x " + plyr.PlasmaPickups.ToString();
+                        RocketBonuses.Text = "x " + player.PlasmaPickups.ToString();
                         generalWeaponPanel.Visibility = Visibility.Visible;
                         break;
                     case WeaponType.Rocket:
 
                         weaponCount.Source = new BitmapImage(new Uri("images/powerupRocket_1.png", UriKind.Relative));
-                        RocketBonuses.Text = "x " + plyr.RocketPickups.ToString();
+                        RocketBonuses.Text = "x " + player.RocketPickups.ToString();
                         generalWeaponPanel.Visibility = Visibility.Visible;
                         break;
                     default:
