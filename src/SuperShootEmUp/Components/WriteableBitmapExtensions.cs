@@ -138,8 +138,8 @@ namespace SuperShootEmUp.Components
             // Each destination pixel steps through the source by this ratio, giving
             // nearest-neighbour scaling; 32 source pixels drawn across 64 use each source pixel
             // twice.
-            double ratioWidth = (double)sourceRect.Width / destRect.Width;
-            double ratioHeight = (double)sourceRect.Height / destRect.Height;
+            double ratioWidth = sourceRect.Width / destRect.Width;
+            double ratioHeight = sourceRect.Height / destRect.Height;
             int startX = (int)sourceRect.X;
             int startY = (int)sourceRect.Y;
             int ox = -1;
