@@ -1722,7 +1722,7 @@ namespace SuperShootEmUp.Components
 
         private bool IsCellEmpty(int x, int y)
         {
-            // True only when the grid cell is Empty and no player, alive or dead, stands on it.
+            // The cell is free only when it is Empty and no player, alive or dead, stands on it.
             bool occupied = _pathFindingMap.Get(x, y).Type != GridElement.Empty;
 
             // Also check if another player is in the spot:
